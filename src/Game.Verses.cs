@@ -1,0 +1,6 @@
+using UnityEngine;
+using InControl;
+
+public class GameVerses : Game
+{
+}
