@@ -181,7 +181,7 @@ public class Game : Singleton<Game>
     //-----------------------------------------------------------------------------
     public void OnWelded(Part part, int team)
     {
-        m_teams[team].m_weldedParts.Add(part, Time.timeSinceLevelLoad);
+        GetTeamData(team).m_weldedParts.Add(part, Time.timeSinceLevelLoad);
     }
     //-----------------------------------------------------------------------------
     // Unity Functions

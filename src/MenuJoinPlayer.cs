@@ -1,7 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
-using UnityEngine.Networking.Match;
-using UnityEngine.Networking;
 
 public class MenuJoinPlayer : MonoBehaviour
 {

@@ -149,6 +149,7 @@ public class MenuOptions : MonoBehaviour
 
 	private void MsgComplements()
 	{
+		m_dirty = true;
 		Systems.OptionsData.m_complementsEnabled = !Systems.OptionsData.m_complementsEnabled;
 		UpdateText(eMenu.Complements);
 	}

@@ -23,7 +23,7 @@ public class MouseTest : MonoBehaviour {
                 {
                     if (heldPart.Weld(selection))
                     {
-                        selection.SetSelected(false);
+                        selection.SetSelected(false, 0);
                         selection = null;
                         heldPart = null;
                     }
@@ -42,7 +42,7 @@ public class MouseTest : MonoBehaviour {
                 heldPart = GetPartInRange();
                 if (heldPart != null)
                 {
-                    if(heldPart.GetCollectable())
+                    if(heldPart.GetCollectable(-1))
                     {
                         heldPart.Collect(null);
                     }
@@ -100,7 +100,7 @@ public class MouseTest : MonoBehaviour {
                 Part part = collision.GetComponent<Part>();
                 if (part != null)
                 {
-                    part.SetSelected(true);
+                    part.SetSelected(true, 0);
                 }
             }
         }
@@ -112,7 +112,7 @@ public class MouseTest : MonoBehaviour {
         {
             if (selection != null)
             {
-                selection.SetSelected(false);
+                selection.SetSelected(false, 0);
                 selection = null;
             }
         }

@@ -156,7 +156,7 @@ public class Part : MonoBehaviour
          
         public void Collect(Player player)
         {         
-                m_playerOrderInLayer = player.GetComponentInChildren<SpriteRenderer>().sortingOrder; //render behind player
+                m_playerOrderInLayer = player != null ? player.GetComponentInChildren<SpriteRenderer>().sortingOrder : m_normalOrderInLayer + DEPTH_INCREMENT; //render behind player
                 AdjustDepth(m_playerOrderInLayer - DEPTH_INCREMENT, false);
 
                 if (m_activated)
@@ -187,7 +187,7 @@ public class Part : MonoBehaviour
                         }
                 }
 
-		SetTeam(player.GetData().GetTeam());
+		SetTeam(player != null ? player.GetData().GetTeam() : -1);
 
                 //disable the sound when being held
                 VelocitySound velocitySound = GetComponent<VelocitySound>();

@@ -85,6 +85,7 @@ public class Singleton<T> : MonoBehaviour  where T : MonoBehaviour
             return m_instance;
         }
     }
+    public static T Instance { get { return m_instance; } }
 
 
 

@@ -15,6 +15,7 @@ public static class Systems
     public static SystemDebug Debug { get { return Singleton<SystemDebug>.Get; } }
     public static SystemSave Save { get { return Singleton<SystemSave>.Get; } }
     public static SystemTime Time { get { return Singleton<SystemTime>.Get; } }
+    public static SystemWebGameController WebGameController { get { return Singleton<SystemWebGameController>.Get; } }
 
     /// <summary>
     /// Reaches SystemMain's options data on every access.

@@ -1,7 +1,6 @@
 using InControl;
 using
  UnityEngine;
-using UnityEngine.UI;
 
 public class VelocitySound : MonoBehaviour
 {

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface ICameraGame
+{
+	Transform transform { get; }
+	void Shake(float intensity, float duration, float falloff);
+}
