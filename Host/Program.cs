@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using UnityEngine;
 
@@ -93,7 +94,7 @@ public static class Program
 			return;
 		}
 		float x, y;
-		if (parts[0] == "mouse" && parts.Length == 3 && float.TryParse(parts[1], out x) && float.TryParse(parts[2], out y))
+		if (parts[0] == "mouse" && parts.Length == 3 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
 		{
 			Engine.SetMousePosition(new Vector3(x, y, 0));
 			return;

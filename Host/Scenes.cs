@@ -197,7 +197,7 @@ public static class Scenes
 			go.Add<AnimStateMachine>().Set("m_anims", clips(string.Empty))
 				.Set("m_states", new List<StateMachine.State>(Array.ConvertAll(states, state => State(state, 0, state == "None" || state == "Land" ? "Idle" : string.Empty))));
 			go.Add<Player>().Set("m_visuals", visuals.transform).Set("m_bodyCollider", body).Set("m_prefabActionIndicator", indicator)
-				.Set("m_anims", clips(string.Empty)).Set("m_animsHolding", clips("Holding"));
+				.Set("m_anims", clips(string.Empty)).Set("m_animsHolding", clips("Holding")).Set("m_groundDetectorStartOffset", 0.3f);
 		});
 	}
 
@@ -205,7 +205,10 @@ public static class Scenes
 
 	private static void SystemMainObject()
 	{
-		Go("SystemMain").Add<SystemMain>().Set("m_systems", s_systems).Set("m_gameScenes", new List<string> { "SceneGame", "SceneGameVerses" });
+		// Switched on before the rest of the scene is made, so the systems update before the scene's scripts.
+		GameObject main = Go("SystemMain");
+		main.Add<SystemMain>().Set("m_systems", s_systems).Set("m_gameScenes", new List<string> { "SceneGame", "SceneGameVerses" });
+		main.SetActive(true);
 	}
 
 	private static void MenuMainScene()
@@ -271,7 +274,7 @@ public static class Scenes
 			.Set("m_prefabPlayer", s_joinPlayer.GetComponent<MenuJoinPlayer>());
 	}
 
-	// A flat, short level: the start area at the left, the monster a short walk to the right.
+	// A flat, short level (no gravity is simulated): the start area at the left, a one-way ledge, the monster a short walk to the right.
 	private static void GameScene(bool verses)
 	{
 		SystemMainObject();
@@ -287,6 +290,9 @@ public static class Scenes
 		GameObject ground = Go("Ground", null, 0, -1, 10);
 		Img(ground, 50, 2);
 		ground.Add<BoxCollider2D>().size = new Vector2(50, 2);
+		GameObject ledge = Go("Ledge", null, -12, 2, 11);
+		Img(ledge, 4, 0.3f);
+		ledge.Add<BoxCollider2D>().size = new Vector2(4, 0.3f);
 		Go("Terrain").Add<Ferr2D_Path>().pathVerts = new List<Vector2> { new Vector2(-20, 0), new Vector2(20, 0) };
 		Img(Go("Godzilla", null, 12, 4), 6, 8);
 
@@ -328,7 +334,10 @@ public static class Scenes
 		GuiScene();
 		if (!verses)
 		{
-			Go("MouseTest").Add<MouseTest>().gameObject.Add<CircleCollider2D>().isTrigger = true;
+			GameObject mouse = Go("MouseTest");
+			Img(mouse, 0.2f, 0.2f, 4000);
+			mouse.Add<CircleCollider2D>().isTrigger = true;
+			mouse.Add<MouseTest>();
 		}
 	}
 

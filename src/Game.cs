@@ -467,7 +467,7 @@ public class Game : Singleton<Game>
                     int tmp = part.GetTotalRobotParts();
                     if (tmp > score) // Prioritises the robot with the most parts
                     {
-                        if (Mathf.Abs(part.transform.position.x - teamData.m_camera.transform.position.x) < rangeTotal)
+                        if (teamData.m_camera != null && Mathf.Abs(part.transform.position.x - teamData.m_camera.transform.position.x) < rangeTotal)
                         {
                             if (Mathf.Abs(part.transform.position.y - teamData.m_camera.transform.position.y) < 15)
                             {

@@ -318,6 +318,7 @@ public class MenuJoin : MonoBehaviour
 
     private void StartMatch()
     {
+        enabled = false;
         MenuTransition.StartTransitionOut(
             () =>
             {

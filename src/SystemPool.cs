@@ -202,7 +202,7 @@ public class SystemPool : Singleton<SystemPool>
 	private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode loadSceneMode)
 	{
 		StopAllCoroutines();
-		m_instance.transform.DetachChildren();
+		OnGameLevelDeload();
 		m_instance.m_objectsToFinalize.Clear();
 		m_instance.m_objectsToFinalizeCount = 0;
 		m_instance.m_pools.Clear();
