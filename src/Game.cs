@@ -176,7 +176,7 @@ public class Game : Singleton<Game>
     }
     public TeamWorkingData GetTeamData(int teamId)
     {
-        return m_teams[teamId < 1 ? 0 : 1];
+        return m_teams[teamId < 1 || !m_versesMode ? 0 : 1];
     }
     //-----------------------------------------------------------------------------
     public void OnWelded(Part part, int team)
