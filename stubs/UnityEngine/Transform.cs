@@ -93,12 +93,6 @@ namespace UnityEngine
 				Engine.Deactivate(m_gameObject);
 		}
 
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToArray())
-				child.SetParent(null, true);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent is null)
