@@ -13,7 +13,6 @@ public class QuestText : MonoBehaviour
 
 	public Color color
 	{
-		get { return GetTextMesh().color; }
 		set { GetTextMesh().color = value; }
 	}
 

@@ -14,9 +14,9 @@ public struct RectCentered
 
 	public Vector2 Min { get { return m_min; } set { m_min = value; } }
 	public Vector2 Max { get { return m_max; } set { m_max = value; } }
-	public float MinX { get { return m_min.x; } set { m_min.x = value; } }
-	public float MinY { get { return m_min.y; } set { m_min.y = value; } }
-	public float MaxX { get { return m_max.x; } set { m_max.x = value; } }
+	public float MinX { get { return m_min.x; } }
+	public float MinY { get { return m_min.y; } }
+	public float MaxX { get { return m_max.x; } }
 	public float MaxY { get { return m_max.y; } set { m_max.y = value; } }
 
 	public Vector2 Center

@@ -92,10 +92,6 @@ namespace SimpleJSON {
 			return new JSONData(s);
 		}
 
-		public static implicit operator string(JSONNode d) {
-			return d == null ? null : d.Value;
-		}
-
 		public static bool operator ==(JSONNode a, object b) {
 			if (a is null || b is null)
 				return IsNullLike(a) && IsNullLike(b);

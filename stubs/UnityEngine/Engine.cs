@@ -163,7 +163,7 @@ namespace UnityEngine
 
 		public static string PersistentDataPath { get; set; } = DefaultDataPath();
 
-		public static int DisplayCount { get; set; } = DefaultDisplayCount();
+		public static int DisplayCount { get; } = DefaultDisplayCount();
 
 		// For tests: drops every object (scene, kept and assets) without messages, the scenes, time, input and quit.
 		public static void Reset()

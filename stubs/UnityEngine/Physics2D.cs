@@ -169,9 +169,7 @@ namespace UnityEngine {
 		public Vector2 point { get; internal set; }
 		public Vector2 normal { get; internal set; }
 		public float distance { get; internal set; }
-		public float fraction { get; internal set; }
 		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
 		public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
 	}
 
@@ -183,7 +181,6 @@ namespace UnityEngine {
 
 	public class Collision2D {
 		public Collider2D collider { get; internal set; }
-		public Rigidbody2D rigidbody => collider.attachedRigidbody;
 		public GameObject gameObject => collider.gameObject;
 	}
 
@@ -261,8 +258,7 @@ namespace UnityEngine {
 				if (!c.GetShape().Cast(origin, d, radius, distance, out t, out n)) continue;
 				hits.Add(new RaycastHit2D {
 					collider = c, distance = t, normal = n,
-					point = t == 0f ? origin : origin + d * t - n * radius,
-					fraction = distance > 0f && !float.IsInfinity(distance) ? t / distance : 0f
+					point = t == 0f ? origin : origin + d * t - n * radius
 				});
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));

@@ -70,12 +70,12 @@ namespace UnityEngine {
 		}
 
 		public static Resolution[] resolutions => new[] {
-			new Resolution { width = 800, height = 600, refreshRate = 60 },
-			new Resolution { width = 1024, height = 768, refreshRate = 60 },
-			new Resolution { width = 1280, height = 720, refreshRate = 60 },
-			new Resolution { width = 1366, height = 768, refreshRate = 60 },
-			new Resolution { width = 1600, height = 900, refreshRate = 60 },
-			new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+			new Resolution { width = 800, height = 600 },
+			new Resolution { width = 1024, height = 768 },
+			new Resolution { width = 1280, height = 720 },
+			new Resolution { width = 1366, height = 768 },
+			new Resolution { width = 1600, height = 900 },
+			new Resolution { width = 1920, height = 1080 },
 		};
 
 		public static void SetResolution(int width, int height, bool fullscreen) {

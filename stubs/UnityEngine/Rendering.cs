@@ -23,16 +23,14 @@ namespace UnityEngine {
 
 	public class Sprite : Object {
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public float pixelsPerUnit { get; private set; }
 		// Local bounds in world units around the pivot.
 		public Bounds bounds { get; private set; }
 
 		// pivot is relative to the rect (0..1).
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) {
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
 			Vector2 size = rect.size / pixelsPerUnit;
 			Vector2 center = new Vector2((0.5f - pivot.x) * size.x, (0.5f - pivot.y) * size.y);
-			return new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, bounds = new Bounds(center, size) };
+			return new Sprite { texture = texture, bounds = new Bounds(center, size) };
 		}
 	}
 
@@ -42,10 +40,7 @@ namespace UnityEngine {
 		[SerializeField] private Material m_material;
 		private bool m_instanced;
 
-		public Material sharedMaterial {
-			get { return m_material ?? DefaultMaterial(); }
-			set { m_material = value; m_instanced = false; }
-		}
+		public Material sharedMaterial => m_material ?? DefaultMaterial();
 
 		// This renderer's own copy of its material (made on first use, as the engine does).
 		public Material material {
@@ -78,7 +73,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum SpriteDrawMode { Simple, Sliced, Tiled }
+	public enum SpriteDrawMode { Simple, Sliced }
 
 	public class SpriteRenderer : Renderer {
 		[SerializeField] private Sprite m_sprite;

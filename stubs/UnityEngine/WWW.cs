@@ -10,8 +10,6 @@ namespace UnityEngine {
 	public class WWWForm {
 		private readonly StringBuilder m_body = new StringBuilder();
 
-		public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
-
 		public void AddField(string fieldName, string value, Encoding e) {
 			if (m_body.Length > 0)
 				m_body.Append('&');
