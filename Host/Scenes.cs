@@ -124,7 +124,7 @@ public static class Scenes
 				if (type == Part.ePartType.PTWheel)
 				{
 					go.Add<CircleCollider2D>().radius = w * 0.5f;
-					go.Add<WheelJoint2D>();
+					go.Add<WheelJoint2D>().useMotor = true;
 					Img(Go("Bracket", go, 0, 0, 8), 0.4f, 0.6f).gameObject.Add<UprightWheelBracket>().Set("m_activeAnimationLeft", Clip("BracketLeft", 0.5f))
 						.Set("m_activeAnimationRight", Clip("BracketRight", 0.5f)).Set("m_inactiveAnimation", Clip("BracketIdle", 0.5f)).Set("m_unattached", Clip("BracketLoose", 0.5f));
 				}
@@ -136,7 +136,7 @@ public static class Scenes
 				go.Add<SpriteAnim>();
 				go.Add<Outline>();
 				go.Add<SpriteTinter>();
-				object sound = Activator.CreateInstance(soundType, true).Set("cue", clank).Set("m_minVelocity", 2).Set("m_screenShakeIntensity", 0.5f);
+				object sound = Activator.CreateInstance(soundType, true).Set("cue", clank).Set("m_minVelocity", 15).Set("m_screenShakeIntensity", 0.5f);
 				Array sounds = Array.CreateInstance(soundType, 1);
 				sounds.SetValue(sound, 0);
 				go.Add<VelocitySound>().Set("m_data", sounds).Set("m_minRepeatTime", 0.2f);
@@ -158,6 +158,8 @@ public static class Scenes
 		};
 		s_parts["ChassisWide"].GetComponent<Part>().Set("m_smallChasisWidth", 2);
 		s_parts["Crown"].GetComponent<Part>().Set("m_spawnLateInLevelOnly", true);
+		// A switched-on wheel drives its robot at 3 units a second (its motor turns m_maxSpeed / (2 pi r) degrees a second: m_maxSpeed / 360 units).
+		s_parts["Wheel"].GetComponent<Part>().Set("m_maxSpeed", 1080f);
 
 		s_startArea = Engine.MakePrefab("StartAreaParts", go =>
 		{
@@ -294,7 +296,8 @@ public static class Scenes
 		Img(ledge, 4, 0.3f);
 		ledge.Add<BoxCollider2D>().size = new Vector2(4, 0.3f);
 		Go("Terrain").Add<Ferr2D_Path>().pathVerts = new List<Vector2> { new Vector2(-20, 0), new Vector2(20, 0) };
-		Img(Go("Godzilla", null, 12, 4), 6, 8);
+		// The monster at the level's end: robots driving on stop against it.
+		Img(Go("Godzilla", null, 12, 4), 6, 8).gameObject.Add<BoxCollider2D>().size = new Vector2(6, 8);
 
 		Func<string, float, float, PartTypeChoice> choice = (type, min, max) => new PartTypeChoice
 		{

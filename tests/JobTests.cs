@@ -117,31 +117,36 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J4_CoopCollectWeldEndTally()
+	public void J4_CoopCollectWeldSwitchOnDriveToTheEndTally()
 	{
 		H.Boot("SceneGame");
 		Player player = JoinKeyboard();
-		Part[] chassis = Only(Part.ePartType.PTChasis, 2);
+		Part chassis = Only(Part.ePartType.PTChasis, 1)[0];
+		Part wheel = UnityEngine.Object.FindObjectsOfType<Part>().First(part => part.GetPartType() == Part.ePartType.PTWheel);
 		player.TeleportThroughPipe(new Vector2(-10, 0), Vector2.zero);
-		chassis[0].transform.position = new Vector3(-10.5f, 0.5f, 0);
-		chassis[1].transform.position = new Vector3(-5, 5, 0);
+		wheel.transform.position = new Vector3(-10.5f, 0.5f, 0);
 		H.Frames(2);
 
 		H.Tap(KeyCode.X);
 		H.Frames(2);
-		Assert.Same(chassis[0], H.Field<Part>(player, "m_heldPart"));
-		chassis[1].transform.position = chassis[0].transform.position;
+		Assert.Same(wheel, H.Field<Part>(player, "m_heldPart"));
+		chassis.transform.position = wheel.transform.position;
 		H.Frames(2);
 		H.Tap(KeyCode.X);
 		Assert.Null(H.Field<Part>(player, "m_heldPart"));
-		Assert.True(chassis[0].GetAttached());
-		Assert.True(H.Until(() => Systems.Game.GetMainRobotRoot() == chassis[1], 3));
+		Assert.True(wheel.GetAttached());
+		Assert.True(H.Until(() => Systems.Game.GetMainRobotRoot() == chassis, 3));
 
-		EndMatch();
-		Assert.Equal(Game.eState.GameOver, Systems.Game.GetState());
-		// Two 20-point parts, then the height penalty: the robot is under the height requirement.
-		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n40\""), 10), H.Screen());
-		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n-960\""), 5));
+		// Switched on once parts can be: the robot drives right past the end line (the monster's x less 15), the match ends by itself.
+		Assert.True(H.Until(() => Systems.Game.GetCanActivate(), 8));
+		H.Frames(2);
+		H.Tap(KeyCode.Space);
+		Assert.True(wheel.GetActivated());
+		Assert.True(H.Until(() => Systems.Game.GetEndReached(), 8));
+		Assert.True(chassis.transform.position.x > -3);
+		// A 20 and a 10 point part, then the height penalty: the robot is under the height requirement.
+		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n30\""), 15), H.Screen());
+		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n-970\""), 5));
 		Assert.True(H.Until(() => H.Drew("\"FAIL!\""), 5));
 		Assert.False(H.Drew("\"PASS!\""));
 	}
@@ -228,9 +233,9 @@ public class JobTests
 		// The start area: six parts for the one team, between the level start and the end of the start area.
 		Assert.Equal(6, start.Length);
 		Assert.All(start, part => Assert.InRange(part.transform.position.x, -19, -14));
-		// The rest: every type, along the terrain after the start area, late-only parts late.
+		// The rest: every type, along the terrain after the start area (released half a unit above it), late-only parts late.
 		Assert.All(spread, part => Assert.InRange(part.transform.position.x, -14, 15));
-		Assert.All(spread, part => Assert.Equal(0.5f, part.transform.position.y));
+		Assert.All(spread, part => Assert.InRange(part.transform.position.y, 0, 0.5f));
 		Assert.All(spread.Where(part => part.GetSpawnLateInLevelOnly()), part => Assert.True(part.transform.position.x >= 5));
 		Assert.Equal(6, spread.Select(part => part.GetPartType() == Part.ePartType.PTChasisResizable ? Part.ePartType.PTChasis : part.GetPartType()).Distinct().Count());
 	}

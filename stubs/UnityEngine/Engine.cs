@@ -250,6 +250,7 @@ namespace UnityEngine
 				if (!go.m_destroyed && go.m_scene != Asset && go.m_transform.m_parent is null)
 					DestroyGameObject(go);
 			}
+			WWW.WaitForRequests();
 		}
 
 		internal static void SetScene(GameObject go, int scene)

@@ -1,6 +1,9 @@
-// Stand-in of the engine's 2D physics (plain, headless): geometric queries, bodies moved by their velocity, trigger/collision messages; no solver, no gravity.
+// Stand-in of the engine's 2D physics (plain, headless): geometric queries, kinematic bodies moved by their velocity, dynamic
+// bodies in welded groups with gravity, resting on level colliders and wheel motors, trigger/collision messages; no rotation of
+// groups, no collisions between bodies, no solver beyond this.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine {
@@ -272,10 +275,11 @@ namespace UnityEngine {
 
 		internal static void StepPhysics() {
 			float dt = Time.fixedDeltaTime;
+			MoveGroups(dt);
 			foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>()) {
 				if (body.bodyType == RigidbodyType2D.Static) continue;
 				Transform t = body.transform;
-				if (body.velocity != Vector2.zero)
+				if (body.velocity != Vector2.zero && body.bodyType == RigidbodyType2D.Kinematic)
 					t.position += (Vector3)(body.velocity * dt);
 				if (body.angularVelocity != 0f)
 					t.rotation = Quaternion.AngleAxis(body.angularVelocity * dt, Vector3.forward) * t.rotation;
@@ -321,6 +325,84 @@ namespace UnityEngine {
 				Send(m.Item1, m.Item2, m.Item3);
 				Send(m.Item2, m.Item1, m.Item3);
 			}
+		}
+
+		private const float Gravity = -9.81f, GroundFriction = 10f;
+
+		// Dynamic bodies joined by enabled joints move as one group with one shared velocity: gravity, then a stop
+		// against solid level colliders (no body or a static one) along y, then x; on the ground the sideways speed
+		// dies away, or the group's motor wheels drive it. Motor wheels turn at their motor speed.
+		private static void MoveGroups(float dt) {
+			Dictionary<Rigidbody2D, Rigidbody2D> root = new Dictionary<Rigidbody2D, Rigidbody2D>();
+			foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>())
+				if (body.bodyType == RigidbodyType2D.Dynamic)
+					root[body] = body;
+			Func<Rigidbody2D, Rigidbody2D> find = null;
+			find = b => root[b] == b ? b : (root[b] = find(root[b]));
+			foreach (Joint2D joint in Object.FindObjectsOfType<Joint2D>()) {
+				Rigidbody2D a = joint.GetComponent<Rigidbody2D>(), b = joint.connectedBody;
+				if (joint.enabled && a != null && b != null && root.ContainsKey(a) && root.ContainsKey(b))
+					root[find(a)] = find(b);
+			}
+			List<Collider2D> solids = new List<Collider2D>(), own = new List<Collider2D>();
+			foreach (Collider2D c in Live()) {
+				Rigidbody2D body = c.attachedRigidbody;
+				if (c.isTrigger) continue;
+				if (body == null || body.bodyType == RigidbodyType2D.Static) solids.Add(c);
+				else if (root.ContainsKey(body)) own.Add(c);
+			}
+
+			foreach (IGrouping<Rigidbody2D, Rigidbody2D> group in root.Keys.ToList().GroupBy(find)) {
+				float mass = group.Sum(b => b.mass);
+				Vector2 v = group.Aggregate(Vector2.zero, (sum, b) => sum + b.velocity * b.mass) / mass;
+				v.y += Gravity * dt * group.Sum(b => b.gravityScale * b.mass) / mass;
+				List<Collider2D> colliders = own.FindAll(c => find(c.attachedRigidbody) == group.Key);
+				bool grounded = false;
+				if (Move(group, colliders, solids, new Vector2(0f, v.y * dt))) {
+					grounded = v.y < 0f;
+					v.y = 0f;
+				}
+				float drive = 0f;
+				int wheels = 0;
+				foreach (Rigidbody2D body in group) {
+					WheelJoint2D wheel = body.GetComponent<WheelJoint2D>();
+					CircleCollider2D circle = body.GetComponent<CircleCollider2D>();
+					if (wheel == null || circle == null || !wheel.enabled || !wheel.useMotor) continue;
+					body.angularVelocity = -wheel.motor.motorSpeed;
+					if (wheel.motor.motorSpeed == 0f) continue;
+					drive += wheel.motor.motorSpeed * Mathf.Deg2Rad * circle.GetShape().r;
+					wheels++;
+				}
+				if (grounded)
+					v.x = wheels > 0 ? drive / wheels : Mathf.MoveTowards(v.x, 0f, GroundFriction * dt);
+				if (Move(group, colliders, solids, new Vector2(v.x * dt, 0f)))
+					v.x = 0f;
+				foreach (Rigidbody2D body in group)
+					body.velocity = v;
+			}
+		}
+
+		// Moves the group by d, or as far as it goes before its colliders overlap a solid they did not overlap already; true when stopped.
+		private static bool Move(IEnumerable<Rigidbody2D> group, List<Collider2D> colliders, List<Collider2D> solids, Vector2 d) {
+			if (d == Vector2.zero) return false;
+			List<(Shape, Shape)> pairs = new List<(Shape, Shape)>();
+			foreach (Collider2D c in colliders)
+				foreach (Collider2D solid in solids)
+					if (!c.GetShape().Overlaps(solid.GetShape()))
+						pairs.Add((c.GetShape(), solid.GetShape()));
+			Func<float, bool> free = f => pairs.TrueForAll(p => { Shape s = p.Item1; s.c += d * f; return !s.Overlaps(p.Item2); });
+			float done = 1f;
+			if (!free(1f)) {
+				float lo = 0f, hi = 1f;
+				for (int i = 0; i < 12; i++) {
+					float mid = (lo + hi) * 0.5f;
+					if (free(mid)) lo = mid; else hi = mid;
+				}
+				done = lo;
+			}
+			foreach (Rigidbody2D body in group)
+				body.transform.position += (Vector3)(d * done);
+			return done < 1f;
 		}
 
 		private static bool IsDynamic(Rigidbody2D body) => body != null && body.bodyType == RigidbodyType2D.Dynamic;

@@ -1,5 +1,6 @@
 // Stand-in of the engine's web request (plain, headless): a real form POST through .NET's HttpClient and the HTTP proxy setting.
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -21,6 +22,7 @@ namespace UnityEngine {
 
 	// Constructing it starts the request; text and error are set when isDone becomes true.
 	public class WWW {
+		private static readonly List<Task> s_requests = new List<Task>();
 		private volatile bool m_done;
 
 		public string text { get; private set; } = string.Empty;
@@ -28,7 +30,18 @@ namespace UnityEngine {
 		public bool isDone => m_done;
 
 		public WWW(string url, WWWForm form) {
-			Task.Run(() => Post(url, form.Body));
+			lock (s_requests) {
+				s_requests.RemoveAll(t => t.IsCompleted);
+				s_requests.Add(Task.Run(() => Post(url, form.Body)));
+			}
+		}
+
+		// The engine closing: requests still under way get a short time to finish.
+		internal static void WaitForRequests() {
+			Task[] requests;
+			lock (s_requests)
+				requests = s_requests.ToArray();
+			Task.WaitAll(requests, 3000);
 		}
 
 		private async Task Post(string url, string body) {
