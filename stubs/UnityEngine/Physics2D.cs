@@ -386,10 +386,14 @@ namespace UnityEngine {
 		private static bool Move(IEnumerable<Rigidbody2D> group, List<Collider2D> colliders, List<Collider2D> solids, Vector2 d) {
 			if (d == Vector2.zero) return false;
 			List<(Shape, Shape)> pairs = new List<(Shape, Shape)>();
-			foreach (Collider2D c in colliders)
-				foreach (Collider2D solid in solids)
-					if (!c.GetShape().Overlaps(solid.GetShape()))
-						pairs.Add((c.GetShape(), solid.GetShape()));
+			foreach (Collider2D c in colliders) {
+				Shape shape = c.GetShape();
+				foreach (Collider2D solid in solids) {
+					Shape other = solid.GetShape();
+					if (!shape.Overlaps(other))
+						pairs.Add((shape, other));
+				}
+			}
 			Func<float, bool> free = f => pairs.TrueForAll(p => { Shape s = p.Item1; s.c += d * f; return !s.Overlaps(p.Item2); });
 			float done = 1f;
 			if (!free(1f)) {
