@@ -276,7 +276,7 @@ public static class Scenes
 			.Set("m_prefabPlayer", s_joinPlayer.GetComponent<MenuJoinPlayer>());
 	}
 
-	// A flat, short level (no gravity is simulated): the start area at the left, a one-way ledge, the monster a short walk to the right.
+	// A flat, short level: the start area at the left, a one-way ledge, the monster a short walk to the right.
 	private static void GameScene(bool verses)
 	{
 		SystemMainObject();
@@ -285,7 +285,7 @@ public static class Scenes
 			: new[] { Cam<CameraGame>("CameraGame", -12, 2) };
 		foreach (CameraGame camera in cameras)
 		{
-			camera.Set("m_edgeLeft", -22).Set("m_edgeRight", 22).Set("m_edgeBottom", -3);
+			camera.Set("m_edgeBottom", -3);
 		}
 		Go("CameraGUI", null, 0, 100).Add<Camera>();
 

@@ -172,20 +172,29 @@ public class JobTests
 		Assert.Equal(1, Systems.Players.GetPlayer((eInputDevice)0).GetTeam());
 		Assert.True(H.Until(() => Systems.Game.GetGameStarted(), 4));
 
-		Part[] chassis = Only(Part.ePartType.PTChasis, 5);
-		Vector3[] places = { new Vector3(-16, 0.5f), new Vector3(-15, 0.5f), new Vector3(-16, 0.5f), new Vector3(-16, 1.5f), new Vector3(-16, 2.5f) };
-		for (int i = 0; i < 5; i++)
+		Part[] chassis = Only(Part.ePartType.PTChasis, 4);
+		Part wheel = UnityEngine.Object.FindObjectsOfType<Part>().First(part => part.GetPartType() == Part.ePartType.PTWheel);
+		Vector3[] places = { new Vector3(-12, 0.5f), new Vector3(-16, 0.5f), new Vector3(-16, 1.5f), new Vector3(-16, 2.5f) };
+		for (int i = 0; i < 4; i++)
 		{
 			chassis[i].transform.position = places[i];
 		}
-		Robot(0, chassis[0], chassis[1]);
-		Robot(1, chassis[2], chassis[3], chassis[4]);
-		Assert.True(H.Until(() => Systems.Game.GetMainRobotRoot(0) == chassis[0] && Systems.Game.GetMainRobotRoot(1) == chassis[2], 3));
+		wheel.transform.position = places[0];
+		Robot(0, chassis[0], wheel);
+		Robot(1, chassis[1], chassis[2], chassis[3]);
+		Assert.True(H.Until(() => Systems.Game.GetMainRobotRoot(0) == chassis[0] && Systems.Game.GetMainRobotRoot(1) == chassis[1], 3));
 
-		EndMatch();
+		// Team A's robot, switched on in the left half of the level, drives past the end line; the match ends by itself.
+		Systems.Players.GetPlayer(eInputDevice.KeyboardPrimary).GetPlayer().TeleportThroughPipe(new Vector2(-12, 0), Vector2.zero);
+		Assert.True(H.Until(() => Systems.Game.GetCanActivate(), 8));
+		H.Frames(2);
+		H.Tap(KeyCode.Space);
+		Assert.True(wheel.GetActivated());
+		Assert.True(H.Until(() => Systems.Game.GetEndReached(), 10));
+		Assert.True(chassis[0].transform.position.x > -3);
 		// Team A: two parts and arriving first; team B: three parts and the best height, so B wins.
 		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n1060\"") && H.Drew("\"PASS!\""), 40), H.Screen());
-		Assert.Equal(540, Systems.Game.GetTeamData(0).m_score);
+		Assert.Equal(530, Systems.Game.GetTeamData(0).m_score);
 		Assert.Equal(1060, Systems.Game.GetTeamData(1).m_score);
 	}
 
