@@ -100,7 +100,8 @@ public class CameraGame : MonoBehaviour, ICameraGame
 				m_timer = Mathf.Max( m_timer, 0f );
 			}
 
-			m_timer += Time.deltaTime;
+			// once a frame, however many parts are encapsulated
+			if( m_frame != Time.frameCount ) { m_timer += Time.deltaTime; m_frame = Time.frameCount; }
 			if( snap ) { m_timer = lerpTime; }
 			float ratio = m_timer / lerpTime;
 			bounds.EncapsulateLerp( point, radius, m_originalBounds, ratio );
@@ -117,7 +118,7 @@ public class CameraGame : MonoBehaviour, ICameraGame
 				m_timer = Mathf.Min( m_timer, lerpTime );
 			}
 			m_timer -= Time.deltaTime;
-			if( snap ) { m_timer = lerpTime; }
+			if( snap ) { m_timer = 0f; }
 
 			float ratio = m_timer / lerpTime;
 			bounds.EncapsulateLerp( m_position, m_radius, bounds, ratio );
@@ -125,6 +126,7 @@ public class CameraGame : MonoBehaviour, ICameraGame
 
 		private bool m_included = false;
 		float m_timer = 0f;
+		int m_frame = -1;
 		RectCentered m_originalBounds = new RectCentered();
 
 		private Vector2 m_position = Vector2.zero;
@@ -150,7 +152,7 @@ public class CameraGame : MonoBehaviour, ICameraGame
 	public Vector2 WorldToScreenPoint( Vector2 point )
 	{
 		point -= (Vector2)transform.position;
-		point.Scale( new Vector2( 1f / (m_pixelCamera.aspect * m_pixelCamera.orthographicSize * 0.5f), 1f / m_pixelCamera.orthographicSize * 0.5f ) );
+		point.Scale( new Vector2( 1f / (m_pixelCamera.aspect * m_pixelCamera.orthographicSize) * 0.5f, 1f / m_pixelCamera.orthographicSize * 0.5f ) );
 		point += new Vector2( 0.5f, 0.5f );
 
 		return point;
@@ -332,7 +334,7 @@ public class CameraGame : MonoBehaviour, ICameraGame
 
 		UpdateScreenshake(false);
 
-		m_positionWithoutShake = (Vector2.Lerp( m_slowZoomCenterPos, targetPos, Utils.EaseCubic( m_slowZoomRatio ) ) + m_screenShakeOffset + m_externalOffset).WithZ(m_camera.transform.position.z);
+		m_positionWithoutShake = (Vector2.Lerp( m_slowZoomCenterPos, targetPos, Utils.EaseCubic( m_slowZoomRatio ) ) + m_externalOffset).WithZ(m_camera.transform.position.z);
 		m_camera.transform.position = (Vector2.Lerp( m_slowZoomCenterPos, targetPos, Utils.EaseCubic( m_slowZoomRatio ) ) + m_screenShakeOffset + m_externalOffset).WithZ(m_camera.transform.position.z);
 	}
 

@@ -46,7 +46,7 @@ public class CameraMenu : MonoBehaviour, ICameraGame
 	public Vector2 WorldToScreenPoint( Vector2 point )
 	{
 		point -= (Vector2)transform.position;
-		point.Scale( new Vector2( 1f / (m_pixelCamera.aspect * m_pixelCamera.orthographicSize * 0.5f), 1f / m_pixelCamera.orthographicSize * 0.5f ) );
+		point.Scale( new Vector2( 1f / (m_pixelCamera.aspect * m_pixelCamera.orthographicSize) * 0.5f, 1f / m_pixelCamera.orthographicSize * 0.5f ) );
 		point += new Vector2( 0.5f, 0.5f );
 
 		return point;

@@ -1151,7 +1151,7 @@ public class Game : Singleton<Game>
         ComplementPlr complePlr     = m_complementPlrs.Find(item => item.m_id == plrId);
         if(complePlr == null)
         {
-            complePlr               = new ComplementPlr() { m_id = plrId };
+            complePlr               = new ComplementPlr() { m_id = plrId, m_lastCommentTime = float.NegativeInfinity };
             m_complementPlrs.Add(complePlr);
         }
 

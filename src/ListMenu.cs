@@ -193,9 +193,9 @@ public class ListMenu : MonoBehaviour
     }
 
     // Get the last button the player pressed to action this item
-    public void GetItemLastActionPlayerInput<tEnum>(tEnum id) where tEnum : struct, IConvertible
+    public PlayerInput GetItemLastActionPlayerInput<tEnum>(tEnum id) where tEnum : struct, IConvertible
     {
-        GetItemLastActionPlayerInput(GetItemId(id));
+        return GetItemLastActionPlayerInput(GetItemId(id));
     }
 
     public PlayerInput GetItemLastActionPlayerInput(int allItemsId)
@@ -351,7 +351,7 @@ public class ListMenu : MonoBehaviour
             m_items.Add(newItem);
         }
 
-        if (m_selectedItem == -1 && newItem.enabled)
+        if (m_selectedItem == -1 && newItem.GetVisible() && newItem.GetEnabled())
         {
             m_selectedItem = m_items.Count - 1;
 
@@ -382,10 +382,14 @@ public class ListMenu : MonoBehaviour
         m_items.Insert(index, newItem);
         m_itemsAll.Insert(index, newItem);
 
-        if (m_selectedItem == -1 && newItem.enabled)
+        if (m_selectedItem == -1 && newItem.GetEnabled())
         {
-            m_selectedItem = m_items.Count - 1;
+            m_selectedItem = index;
             newItem.OnSelect(true);
+        }
+        else if (m_selectedItem >= index)
+        {
+            ++m_selectedItem;
         }
 
         UpdateItemPositions();
@@ -398,6 +402,7 @@ public class ListMenu : MonoBehaviour
 
     public void RemoveItem(int index)
     {
+        ListMenuItem oldSelectedItem = m_items.IsIndexValid(m_selectedItem) ? m_items[m_selectedItem] : null;
         if (m_itemsAll.IsIndexValid(index))
         {
             m_items.Remove(m_itemsAll[index]);
@@ -407,13 +412,19 @@ public class ListMenu : MonoBehaviour
 
         UpdateItemPositions();
 
+        m_selectedItem = m_items.FindIndex((item) => item == oldSelectedItem);
+        if (m_selectedItem < 0)
+        {
+            SelectFirstEnabledItem();
+        }
+
         m_enumToIdMap = null;
     }
 
     public float GetHeightApprox()
     {
         float height = 0f;
-        height = m_itemSpacing * Mathf.Min(m_items.Count, m_maxItems);
+        height = m_itemSpacing * (m_maxItems > 0 ? Mathf.Min(m_items.Count, m_maxItems) : m_items.Count);
         return height;
     }
 
@@ -561,11 +572,11 @@ public class ListMenu : MonoBehaviour
             {
                 eMenuInput = eInputButton.MenuOk;
             }
-            else if (m_columns == 0 && MenuInputDown(eInputButton.Left, m_playerData) && !upDownInput)
+            else if (m_columns == 1 && MenuInputDown(eInputButton.Left, m_playerData) && !upDownInput)
             {
                 eMenuInput = eInputButton.Left;
             }
-            else if (m_columns == 0 && MenuInputDown(eInputButton.Right, m_playerData) && !upDownInput)
+            else if (m_columns == 1 && MenuInputDown(eInputButton.Right, m_playerData) && !upDownInput)
             {
                 eMenuInput = eInputButton.Right;
             }
@@ -680,7 +691,7 @@ public class ListMenu : MonoBehaviour
                 {
                     m_scrollOffset--;
                 }
-                while (GetSelectedRow() > m_maxItems + m_scrollOffset && m_scrollOffset + m_maxItems <= GetRow(m_items.Count - 1))
+                while (GetSelectedRow() >= m_maxItems + m_scrollOffset && m_scrollOffset + m_maxItems <= GetRow(m_items.Count - 1))
                 {
                     m_scrollOffset++;
                 }
@@ -884,12 +895,12 @@ public class ListMenu : MonoBehaviour
 
     protected bool MenuInputDown(eInputButton input, PlayerData playerData = null)
     {
-        return (playerData == null) ? SystemInput.GetMenuInputDown(input) : playerData.GetInput().GetPlayerAction(input).WasPressed;
+        return (playerData == null || playerData.GetInput() == null) ? SystemInput.GetMenuInputDown(input) : playerData.GetInput().GetPlayerAction(input).WasPressed;
     }
 
     protected bool MenuInputState(eInputButton input, PlayerData playerData = null)
     {
-        return (playerData == null) ? SystemInput.GetMenuInputState(input) : playerData.GetInput().GetPlayerAction(input).IsPressed;
+        return (playerData == null || playerData.GetInput() == null) ? SystemInput.GetMenuInputState(input) : playerData.GetInput().GetPlayerAction(input).IsPressed;
     }
 
     private void InitEnumMap<tEnum>() where tEnum : struct, IConvertible
@@ -908,7 +919,7 @@ public class ListMenu : MonoBehaviour
         {
             m_idToEnumMap = new int[m_itemsAll.Count];
         }
-        Array.ForEach(m_idToEnumMap, item => { item = -1; });
+        Array.Fill(m_idToEnumMap, -1);
 
         for (int i = 0; i < allValues.Length; i++)
         {

@@ -149,7 +149,7 @@ public class MenuJoin : MonoBehaviour
                     Systems.Players.UnassignPlayer(playerData);
                     player.Remove();
                 }
-                else if (playerData.GetTeam() >= 0)
+                else if (playerData.GetTeam() >= 0 && playerData.GetInput().MenuOk.WasPressed)
                 {
                     player.Ready();
                 }

@@ -375,6 +375,9 @@ public class MenuMain : MonoBehaviour
 					m_menu.SetItemText(item, (Systems.OptionsData.m_dualScreen ? "MODE: DUAL-SCREEN VERSES" : "MODE: VERSES"));
 				}
 				break;
+			case eMenu.Complements:
+				m_menu.SetItemText(item, Systems.OptionsData.m_complementsEnabled ? "COMPLEMENTS: ON" : "COMPLEMENTS: OFF");
+				break;
 		}
 	}
 

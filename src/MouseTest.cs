@@ -9,7 +9,7 @@ public class MouseTest : MonoBehaviour {
 
     }
 
-    private void FixedUpdate()
+    private void Update()
     {
         transform.position = GetMouseWorldPosition();
 
@@ -110,7 +110,7 @@ public class MouseTest : MonoBehaviour {
     {
         if (Constants.LAYER_PART_ENABLED.IsSet(collision.gameObject.layer))
         {
-            if (selection != null)
+            if (selection != null && selection.gameObject == collision.gameObject)
             {
                 selection.SetSelected(false, 0);
                 selection = null;

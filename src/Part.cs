@@ -174,6 +174,7 @@ public class Part : MonoBehaviour
                         {                              
                                 WheelJoint2D wj = gameObject.GetComponent<WheelJoint2D>();
                                 wj.connectedBody = null;
+                                StopAllCoroutines(); // the suspension tightening
 
                                 JointSuspension2D suspension = wj.suspension;
                                 suspension.frequency = 0;
@@ -779,6 +780,7 @@ public class Part : MonoBehaviour
                         {
                                 float velocityChange = (m_rootBody.velocity - m_prevVelocity).magnitude;
                                 m_velocityChange = velocityChange;
+                                m_prevVelocity = m_rootBody.velocity;
                         }
                 }
                 

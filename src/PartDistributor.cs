@@ -51,6 +51,16 @@ public class PartDistributor : MonoBehaviour
 	
 	IEnumerator Start ()
 	{
+		Ferr2D_Path terrain = FindObjectOfType<Ferr2D_Path>();
+		if ( m_levelStartPos == -1.0f )
+		{
+			m_levelStartPos = terrain.transform.position.x + terrain.GetBounds().xMin;
+		}
+		if ( m_startAreaEndPos == -1.0f )
+		{
+			m_startAreaEndPos = terrain.transform.position.x + terrain.GetBounds().xMin + 5.0f;
+		}
+
 		//spawn start area
 		if ( m_startAreaParts != null )
 		{
@@ -136,11 +146,6 @@ public class PartDistributor : MonoBehaviour
 		}
 
 		// Spawn some parts
-		Ferr2D_Path terrain = FindObjectOfType<Ferr2D_Path>();
-		if ( m_startAreaEndPos == -1.0f )
-		{
-			m_startAreaEndPos = terrain.transform.position.x + terrain.GetBounds().xMin + 5.0f;
-		}
 		if ( m_levelEndPos == -1.0f )
 		{
 			m_levelEndPos = terrain.transform.position.x + terrain.GetBounds().xMax - 5.0f;

@@ -427,6 +427,11 @@ public class Player : MonoBehaviour
 
     private void FixedUpdate()
     {
+        if (m_data == null)
+        {
+            return;
+        }
+
         UpdateSelectedPart();
         UpdateActionablePart();
         UpdateMovement();
@@ -741,7 +746,7 @@ public class Player : MonoBehaviour
         
         bool teamResult = true;
         
-        if (collider.gameObject != null && (collider.gameObject.layer & Constants.LAYER_PART_ENABLED) == 0)
+        if (collider.gameObject != null && !BitMask.IsSet(Constants.LAYER_PART_ENABLED, collider.gameObject.layer))
         {
             Part p = collider.transform.GetComponent<Part>();
             
@@ -1055,6 +1060,10 @@ public class Player : MonoBehaviour
         if (m_heldPart)
         {
             m_heldPart.Drop(Vector2.zero);
+        }
+        if (m_actionIndicator != null)
+        {
+            m_actionIndicator.Despawn();
         }
 
         Systems.Players.CallbackPlayerRemoved -= OnPlayerUnassigned;

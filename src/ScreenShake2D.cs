@@ -20,7 +20,7 @@ public class ScreenShake2D : MonoBehaviour {
 		if (m_multipleInstances) {
 			Debug.LogWarning ("More than one screenshake component in scene, don't use static methods");
 		}
-		m_instance.m_intensityRatio += intensity;
+		m_instance.m_intensityRatio = Mathf.Clamp01 (m_instance.m_intensityRatio + intensity);
 	}
 
 	public void SetMaxOffset(float max)
@@ -64,10 +64,10 @@ public class ScreenShake2D : MonoBehaviour {
 	{
 		// NOTE: zero out the shake from last update
 		this.transform.position -= m_offset.WithZ (0);
-		if (m_maxAngle > 0) {
+		if (m_angleOffset != 0) {
 			this.transform.eulerAngles = this.transform.eulerAngles.WithZ (this.transform.eulerAngles.z - m_angleOffset);
 		}
-		if (m_maxScale > 0) {
+		if (m_scaleOffset != 0) {
 			// NOTE: check if its a orthographics camera
 			if (m_camera != null) {
 				m_camera.orthographicSize -= m_scaleOffset;

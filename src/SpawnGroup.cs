@@ -408,7 +408,10 @@ public class SpawnGroup : MonoBehaviour {
             for (int i = 0; i < numSpawn; i++)
             {
                 SpawnItem item = GetSpawnItemInternal();
-                SpawnInternal(item);
+                if (item != null)
+                {
+                    SpawnInternal(item);
+                }
             }
         }
 	

@@ -69,7 +69,7 @@ public class SystemDebug : Singleton<SystemDebug> {
 	}
 
 	public static void Log(int index, string message) {
-		if(!m_enabled || Instance == null)
+		if(!m_enabled || Instance == null || WorkingData == null)
 			return;
 
 		if (WorkingData.m_debugStrings.IsIndexValid (index))

@@ -290,7 +290,7 @@ public class SystemPool : Singleton<SystemPool>
 			else
 			{
 				instanceTransform.parent = null;
-				instanceTransform.localScale = UnityEngine.Vector3.one;
+				instanceTransform.localScale = prefab.transform.localScale;
 				instanceTransform.position = position;
 				instanceTransform.rotation = rotation;
 				instanceData.m_object.SetActive(true);

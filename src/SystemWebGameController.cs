@@ -58,8 +58,8 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
 
     string m_gameName = string.Empty;
     /// <summary>
-    /// Countdown driven by Update: positive only while waiting for the next automatic poll, and at
-    /// or below zero while a request is in flight, so polls never overlap.
+    /// Countdown driven by Update: zero or more while waiting for the next automatic poll, and
+    /// negative while a request is in flight, so polls never overlap.
     /// </summary>
     float m_inputPollMinTimer = -1;
     Dictionary<uint, WebPlayer> m_players = new Dictionary<uint, WebPlayer>();
@@ -112,6 +112,7 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
             form.AddField("GameId", m_gameId.ToString(), Encoding.UTF8);
 
             WWW destroyDl = new WWW(URL_DESTROYGAME, form);
+            m_gameActive = false;
 
             return destroyDl;
         }
@@ -130,6 +131,7 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
             form.AddField("GameId", m_gameId.ToString(), Encoding.UTF8);
 
             WWW destroyDl = new WWW(URL_DESTROYGAME, form);
+            m_gameActive = false;
         }
     }
 
@@ -223,17 +225,18 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
     }
 
     /// <summary>
-    /// Counts down only while the timer is positive; crossing zero starts one poll, and that poll
+    /// Counts down only while the timer is armed; reaching zero starts one poll, and that poll
     /// re-arms the timer when it completes.
     /// </summary>
     void Update()
     {
-        if (m_inputPollMinTimer > 0.0f)
+        if (m_inputPollMinTimer >= 0.0f)
         {
             m_inputPollMinTimer -= Time.deltaTime;
 
             if (m_inputPollMinTimer <= 0.0f)
             {
+                m_inputPollMinTimer = -1;
                 GetInput();
             }
         }

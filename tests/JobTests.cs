@@ -28,7 +28,7 @@ public class JobTests
 		// No input: logo, intro text, title, then the menu.
 		Assert.True(H.Until(() => H.Drew("Only love can stop it"), 6));
 		Assert.True(H.Until(() => H.Drew("\"QUIT\""), 20));
-		foreach (string item in new[] { "START", "MODE: SOLO/CO-OP", "COMPLEMENTS", "OPTIONS", "CREDITS", "HOW TO PLAY", "QUIT" })
+		foreach (string item in new[] { "START", "MODE: SOLO/CO-OP", "COMPLEMENTS: ON", "OPTIONS", "CREDITS", "HOW TO PLAY", "QUIT" })
 		{
 			Assert.True(H.Drew("\"" + item + "\""), item);
 		}
@@ -40,6 +40,11 @@ public class JobTests
 		H.Seconds(0.5f);
 		H.Tap(KeyCode.Return);
 		Assert.True(H.Until(() => H.Drew("\"MODE: SOLO/CO-OP\""), 1));
+
+		// A point at the right edge of the menu camera's view is at the right of the screen.
+		CameraMenu camera = CameraMenu.Get;
+		Camera pixel = camera.GetComponentsInChildren<Camera>().First(item => item != camera.GetCamera());
+		Assert.Equal(1, camera.WorldToScreenPoint((Vector2)camera.transform.position + Vector2.right * pixel.aspect * pixel.orthographicSize).x, 3);
 	}
 
 	[Fact]
@@ -61,9 +66,23 @@ public class JobTests
 		Assert.True(H.Until(() => H.Drew("\"QUIT\""), 2));
 		Assert.Contains("vol.s=0.95", File.ReadAllText(Path.Combine(data, "save.txt")));
 
+		// Only the complements switched: Back saves that too.
+		H.Tap(KeyCode.Return);
+		H.Seconds(1);
+		for (int i = 0; i < 4; i++)
+		{
+			H.Tap(KeyCode.UpArrow);
+		}
+		H.Tap(KeyCode.RightArrow);
+		Assert.True(H.Until(() => H.Drew("\"COMPLEMENTS: OFF\""), 1));
+		H.Seconds(0.5f);
+		H.Tap(KeyCode.Escape);
+		Assert.True(H.Until(() => H.Drew("\"QUIT\""), 2));
+
 		H.Boot("SceneMenuMain", data);
 		H.Frames(3);
 		Assert.Equal(0.95f, SystemAudio.GetVolume(AudioCue.eAudioType.Sound), 3);
+		Assert.False(Systems.OptionsData.m_complementsEnabled);
 	}
 
 	[Fact]
@@ -78,9 +97,15 @@ public class JobTests
 		Assert.True(H.Drew("\"Player 1\""));
 		Assert.True(H.Drew("\"Choose your teams\""));
 
+		// A team picked can be changed until OK readies the player.
 		H.Tap(KeyCode.RightArrow);
 		PlayerData player = Systems.Players.GetPlayer(0);
 		Assert.Equal(1, player.GetTeam());
+		Assert.False(player.GetReady());
+		H.Tap(KeyCode.LeftArrow);
+		Assert.Equal(-1, player.GetTeam());
+		H.Tap(KeyCode.RightArrow);
+		H.Tap(KeyCode.Return);
 		Assert.True(player.GetReady());
 		Assert.True(H.Drew("\"Ready...\""));
 
@@ -144,6 +169,8 @@ public class JobTests
 		Assert.True(wheel.GetActivated());
 		Assert.True(H.Until(() => Systems.Game.GetEndReached(), 8));
 		Assert.True(chassis.transform.position.x > -3);
+		// At a steady speed the velocity does not change from step to step.
+		Assert.InRange(chassis.GetVelocityChange(), 0, 0.1f);
 		// A 20 and a 10 point part, then the height penalty: the robot is under the height requirement.
 		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n30\""), 15), H.Screen());
 		Assert.True(H.Until(() => H.Drew("\"ROMANCE\n-970\""), 5));
@@ -217,8 +244,6 @@ public class JobTests
 			Assert.True(H.Until(() => Systems.Game.GetMainRobotRoot() == chassis[0], 3));
 			Assert.True(H.Until(() => H.Drew(name.ToUpper() + "</COLOR>"), 8));
 
-			// A player's first complement counts 8 seconds into the level.
-			H.Until(() => Time.timeSinceLevelLoad > 8.5f, 10);
 			Assert.Contains("Ok", service.AddInput(null, name, "1", "TeamA:what a bloody lovely robot"));
 			Assert.True(H.Until(() => chassis.Any(part => part.GetHasComplement()), 5, 20));
 
@@ -247,6 +272,14 @@ public class JobTests
 		Assert.All(spread, part => Assert.InRange(part.transform.position.y, 0, 0.5f));
 		Assert.All(spread.Where(part => part.GetSpawnLateInLevelOnly()), part => Assert.True(part.transform.position.x >= 5));
 		Assert.Equal(6, spread.Select(part => part.GetPartType() == Part.ePartType.PTChasisResizable ? Part.ePartType.PTChasis : part.GetPartType()).Distinct().Count());
+
+		// Left at -1, the level start and the start area's end come from the terrain (x -20 to 20): its first five units.
+		H.Boot("SceneGame");
+		H.Find<PartDistributor>().Set("m_levelStartPos", -1f).Set("m_startAreaEndPos", -1f);
+		H.Frames(10);
+		start = UnityEngine.Object.FindObjectsOfType<Part>().Where(part => part.GetTeam() == 0).ToArray();
+		Assert.Equal(6, start.Length);
+		Assert.All(start, part => Assert.InRange(part.transform.position.x, -20, -15));
 	}
 
 	[Fact]
@@ -268,6 +301,9 @@ public class JobTests
 		Assert.True(H.Until(() => H.Drew("\"GO!\""), 6));
 		// Two parts one above the other: 2 units, shown as 2 * 1.42 metres.
 		Assert.True(H.Drew("\"2m\""));
+		// The height marker's conversion: a point at the right edge of the camera's view is at the right of the screen.
+		CameraGame camera = CameraGame.Get;
+		Assert.Equal(1, camera.WorldToScreenPoint((Vector2)camera.transform.position + Vector2.right * camera.GetOrthoWidth() * 0.5f).x, 3);
 	}
 
 	[Fact]
@@ -292,6 +328,12 @@ public class JobTests
 		Assert.True(H.Drew("GUI: Data: fps 50"));
 		H.Tap(KeyCode.D);
 		Assert.False(H.Drew("GUI: Log:"));
+
+		// A data string logged before the debug system has woken is skipped.
+		GameObject early = new GameObject("SystemDebug");
+		early.SetActive(false);
+		early.AddComponent<SystemDebug>();
+		SystemDebug.Log(1, "early");
 	}
 
 	[Fact]
@@ -307,7 +349,11 @@ public class JobTests
 
 		Engine.SetMousePosition(left);
 		H.Frames(2);
-		H.Tap(KeyCode.Mouse0);
+		// Released in a frame of two physics steps: picked up once, not dropped again.
+		Engine.SetKey(KeyCode.Mouse0, true);
+		Engine.Step(2 * H.DT);
+		Engine.SetKey(KeyCode.Mouse0, false);
+		Engine.Step(2 * H.DT);
 		Assert.Same(chassis[0], H.Field<Part>(tool, "heldPart"));
 		Engine.SetMousePosition(right);
 		H.Frames(3);

@@ -82,19 +82,31 @@ public class RuleTests
 		Assert.Equal(0, thruster.GetTeam());
 	}
 
+	// A menu of the main menu's item prefab with one setting changed, built from the items when it starts.
+	private static ListMenu Menu(string field, int value, IEnumerable<ListMenuItemData> items)
+	{
+		ListMenuItem item = H.Field<ListMenuItem>(H.Field<ListMenu>(H.Find<MenuMain>(), "m_menu"), "m_prefabDefaultItem");
+		GameObject go = new GameObject("Menu");
+		go.SetActive(false);
+		ListMenu menu = go.AddComponent<ListMenu>().Set("m_prefabDefaultItem", item).Set(field, value);
+		menu.m_itemsData = items.ToList();
+		go.SetActive(true);
+		H.Frames(1);
+		return menu;
+	}
+
+	private static IEnumerable<ListMenuItemData> Items(int count)
+	{
+		return Enumerable.Range(0, count).Select(i => SceneParts.Item("I" + i, "I" + i, string.Empty));
+	}
+
 	[Fact]
 	public void ListMenuSkipsDisabledItemsAcrossRowsAndColumns()
 	{
 		H.Boot("SceneMenuMain");
 		H.Frames(3);
-		ListMenuItem item = H.Field<ListMenuItem>(H.Field<ListMenu>(H.Find<MenuMain>(), "m_menu"), "m_prefabDefaultItem");
-		GameObject go = new GameObject("Grid");
-		go.SetActive(false);
-		ListMenu grid = go.AddComponent<ListMenu>().Set("m_prefabDefaultItem", item).Set("m_columns", 2);
 		// Two columns, three rows: I0 I1 / I2 I3 / I4 I5.
-		grid.m_itemsData = Enumerable.Range(0, 6).Select(i => SceneParts.Item("I" + i, "I" + i, string.Empty)).ToList();
-		go.SetActive(true);
-		H.Frames(1);
+		ListMenu grid = Menu("m_columns", 2, Items(6));
 		System.Action<KeyCode, string> press = (key, selected) =>
 		{
 			H.Tap(key);
@@ -116,6 +128,42 @@ public class RuleTests
 		grid.SetItemVisible(4, false);
 		Assert.Equal("I0", grid.GetSelectedText());
 		Assert.Equal(5, grid.GetItemCount());
+	}
+
+	[Fact]
+	public void ListMenuKeepsItsSelectionThroughInsertsRemovesScrollingAndPlayerInput()
+	{
+		H.Boot("SceneMenuMain");
+		H.Frames(3);
+		// One row shown at a time: moving down scrolls the selected item into view.
+		ListMenu list = Menu("m_maxItems", 1, Items(3));
+		H.Tap(KeyCode.DownArrow);
+		Assert.Equal(new[] { "I1" }, list.GetComponentsInChildren<ListMenuItem>().Select(item => item.GetText()));
+
+		// Inserting or removing other items keeps the selection; removing it selects the first enabled item.
+		list.InsertItem(0, SceneParts.Item("New", "New", string.Empty));
+		Assert.Equal("I1", list.GetSelectedText());
+		list.RemoveItem(0);
+		Assert.Equal("I1", list.GetSelectedText());
+		list.RemoveItem(1);
+		Assert.Equal("I0", list.GetSelectedText());
+		// Added to an empty menu, a disabled item is not selected.
+		list.Clear();
+		list.AddItem(new ListMenuItemData { m_name = "Off", m_text = "Off", m_enabled = false });
+		list.AddItem(SceneParts.Item("On", "On", string.Empty));
+		Assert.Equal("On", list.GetSelectedText());
+
+		// Bound to a player, left and right reach a single column's option item; bound to one with no input, any input drives it.
+		ListMenu options = Menu("m_columns", 1, new[] { SceneParts.Item("Opt", "Opt", string.Empty, ListMenu.eActionInput.OkLeftRight), SceneParts.Item("Next", "Next", string.Empty) });
+		int actions = 0;
+		options.OnAction = () => actions++;
+		options.SetPlayerData(new PlayerData(0, SystemInput.GetPrimaryKeyboardPlayerInput()));
+		H.Tap(KeyCode.RightArrow);
+		Assert.Equal(1, actions);
+		H.Seconds(0.5f);
+		options.SetPlayerData(new PlayerData(1, null));
+		H.Tap(KeyCode.DownArrow);
+		Assert.Equal("Next", options.GetSelectedText());
 	}
 
 	[Fact]
