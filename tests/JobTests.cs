@@ -1,4 +1,4 @@
-// One short test a job (J1-J12 of the plan), through the host's scenes and the game's own code.
+// One short test a job, through the host's scenes and the game's own code.
 using System;
 using System.IO;
 using System.Linq;
@@ -18,7 +18,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J1_IntroAdvancesToTheMenu_ModeItemCycles()
+	public void IntroAdvancesToTheMenu_ModeItemCycles()
 	{
 		H.Boot("SceneMenuMain");
 		H.Frames(3);
@@ -48,7 +48,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J2_OptionsVolumeIsSavedOnBackAndReadAfterRestart()
+	public void OptionsVolumeIsSavedOnBackAndReadAfterRestart()
 	{
 		string data = H.Boot("SceneMenuMain");
 		ToMenu();
@@ -86,7 +86,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J3_LobbyJoinPickTeamAllReadyStartsTheMatch()
+	public void LobbyJoinPickTeamAllReadyStartsTheMatch()
 	{
 		H.Boot("SceneMenuJoin");
 		H.Frames(3);
@@ -142,7 +142,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J4_CoopCollectWeldSwitchOnDriveToTheEndTally()
+	public void CoopCollectWeldSwitchOnDriveToTheEndTally()
 	{
 		H.Boot("SceneGame");
 		Player player = JoinKeyboard();
@@ -188,7 +188,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J5_VersesKeyboardAndGamepadTeamsBothTalliedWinner()
+	public void VersesKeyboardAndGamepadTeamsBothTalliedWinner()
 	{
 		H.Boot("SceneGameVerses");
 		Engine.SetJoystickNames("Gamepad 1");
@@ -226,7 +226,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J6_AudienceComplementIsCensoredShownAtTallyAndGameDeletedOnQuit()
+	public void AudienceComplementIsCensoredShownAtTallyAndGameDeletedOnQuit()
 	{
 		H.Boot("SceneMenuMain");
 		using (WebApplication app = H.WebService(out WebGameService service))
@@ -256,7 +256,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J7_PartsSpreadAlongTheTerrain()
+	public void PartsSpreadAlongTheTerrain()
 	{
 		H.Boot("SceneGame");
 		H.Frames(10);
@@ -283,7 +283,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J8_GuiCountdownGoAndHeightText()
+	public void GuiCountdownGoAndHeightText()
 	{
 		H.Boot("SceneGame");
 		JoinKeyboard();
@@ -307,7 +307,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J9_TabDShowsTheDebugPanelWithLoggedLines()
+	public void TabDShowsTheDebugPanelWithLoggedLines()
 	{
 		H.Boot("SceneMenuMain");
 		H.Frames(2);
@@ -337,7 +337,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J10_MouseToolPicksUpWeldsAndActivates()
+	public void MouseToolPicksUpWeldsAndActivates()
 	{
 		H.Boot("SceneGame");
 		H.Frames(10);
@@ -369,7 +369,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J11_SpinnerTurnsAndTinterFlashes()
+	public void SpinnerTurnsAndTinterFlashes()
 	{
 		H.Boot("SceneGame");
 		H.Frames(10);
@@ -394,7 +394,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J12_JsonParseChangeWrite()
+	public void JsonParseChangeWrite()
 	{
 		JSONNode node = JSON.Parse("{ \"name\": \"Bo \\\"B\\\"\", \"list\": [1, 2.5, {\"ok\": true}], \"none\": null }");
 		Assert.Equal("Bo \"B\"", node["name"].Value);
