@@ -50,20 +50,20 @@ public class GUIContain : MonoBehaviour
         m_transform = this.transform;
 
         SpriteRenderer sprite = this.GetComponent<SpriteRenderer>();
-        Vector2 screenPixelSize = Vector2.one;
+        Vector2 texSize = Vector2.one;
         // Without a SpriteRenderer the texture size stays (1,1), so sizes pass through unscaled.
         if (sprite)
         {
-            screenPixelSize = new Vector2(sprite.material.mainTexture.width, sprite.material.mainTexture.height);
+            texSize = new Vector2(sprite.material.mainTexture.width, sprite.material.mainTexture.height);
         }
 
         m_initialScale = m_transform.localScale;
 
-        m_pixelSize = screenPixelSize;
+        m_pixelSize = texSize;
         m_pixelSize.Scale(m_initialScale);
 
-        m_spriteSizeInverted.x = 1.0f / screenPixelSize.x;
-        m_spriteSizeInverted.y = 1.0f / screenPixelSize.y;
+        m_spriteSizeInverted.x = 1.0f / texSize.x;
+        m_spriteSizeInverted.y = 1.0f / texSize.y;
     }
 
     void Update()

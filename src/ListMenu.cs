@@ -327,9 +327,7 @@ public class ListMenu : MonoBehaviour
 
         // create menu item
         GameObject prefab = (data.m_prefabMenuItem != null) ? data.m_prefabMenuItem.gameObject : m_prefabDefaultItem.gameObject;
-        float itemSpacing = m_itemSpacing;
-        float colSpacing = m_columnSpacing;
-        GameObject itemObj = Instantiate(prefab.gameObject, transform.position + new Vector3(colSpacing * ((GetColumn(m_items.Count)) - ((m_columns - 1) * 0.5f)), -itemSpacing * (GetRow(m_items.Count)), 0), Quaternion.identity);
+        GameObject itemObj = Instantiate(prefab, transform.position + new Vector3(m_columnSpacing * ((GetColumn(m_items.Count)) - ((m_columns - 1) * 0.5f)), -m_itemSpacing * (GetRow(m_items.Count)), 0), Quaternion.identity);
 
         if (inEditor)
         {
@@ -373,7 +371,7 @@ public class ListMenu : MonoBehaviour
             gameObject.SetActive(true);
 
         GameObject prefab = (data.m_prefabMenuItem != null) ? data.m_prefabMenuItem.gameObject : m_prefabDefaultItem.gameObject;
-        GameObject itemObj = Instantiate(prefab.gameObject) as GameObject;
+        GameObject itemObj = Instantiate(prefab);
         itemObj.transform.SetParent(transform);
 
         ListMenuItem newItem = itemObj.GetComponent<ListMenuItem>();
@@ -423,9 +421,7 @@ public class ListMenu : MonoBehaviour
 
     public float GetHeightApprox()
     {
-        float height = 0f;
-        height = m_itemSpacing * (m_maxItems > 0 ? Mathf.Min(m_items.Count, m_maxItems) : m_items.Count);
-        return height;
+        return m_itemSpacing * (m_maxItems > 0 ? Mathf.Min(m_items.Count, m_maxItems) : m_items.Count);
     }
 
     public bool GetMenuActive()
@@ -533,11 +529,11 @@ public class ListMenu : MonoBehaviour
         // create arrows
         if (m_maxItems > 0 && m_prefabArrow != null)
         {
-            m_arrowUp = Instantiate(m_prefabArrow, transform.position + (Vector3)m_arrowOffset + Vector3.up * m_itemSpacing, Quaternion.identity) as GameObject;
+            m_arrowUp = Instantiate(m_prefabArrow, transform.position + (Vector3)m_arrowOffset + Vector3.up * m_itemSpacing, Quaternion.identity);
             m_arrowUp.transform.SetParent(transform);
             m_arrowUp.SetActive(false);
 
-            m_arrowDown = Instantiate(m_prefabArrow, transform.position + (Vector3)m_arrowOffset + Vector3.up * (-m_itemSpacing * (m_maxItems + 1)), Quaternion.identity) as GameObject;
+            m_arrowDown = Instantiate(m_prefabArrow, transform.position + (Vector3)m_arrowOffset + Vector3.up * (-m_itemSpacing * (m_maxItems + 1)), Quaternion.identity);
             m_arrowDown.transform.localScale = new Vector3(1, -1, 1);
             m_arrowDown.transform.SetParent(transform);
             m_arrowDown.SetActive(false);
@@ -722,7 +718,7 @@ public class ListMenu : MonoBehaviour
         bool scrollUp = false;
         bool scrollDown = false;
 
-        int selectedItemsCount = 0;
+        int shownItemCount = 0;
         for (int i = 0; i < m_items.Count; ++i)
         {
             ListMenuItem item = m_items[i];
@@ -740,8 +736,8 @@ public class ListMenu : MonoBehaviour
             else
             {
                 item.gameObject.SetActive(true);
-                item.transform.position = transform.position + new Vector3(m_columnSpacing * (GetColumn(selectedItemsCount) - ((m_columns - 1) * 0.5f)), (GetRow(selectedItemsCount)) * -(m_itemSpacing), 0) + item.GetOffset();
-                ++selectedItemsCount;
+                item.transform.position = transform.position + new Vector3(m_columnSpacing * (GetColumn(shownItemCount) - ((m_columns - 1) * 0.5f)), (GetRow(shownItemCount)) * -(m_itemSpacing), 0) + item.GetOffset();
+                ++shownItemCount;
             }
         }
 
@@ -764,7 +760,7 @@ public class ListMenu : MonoBehaviour
             pos.z -= 1.1f;
             if (m_indicator == null)
             {
-                m_indicator = Instantiate(m_prefabIndicator, pos, Quaternion.identity) as GameObject;
+                m_indicator = Instantiate(m_prefabIndicator, pos, Quaternion.identity);
             }
             else
             {

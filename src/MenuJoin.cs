@@ -48,7 +48,7 @@ public class MenuJoin : MonoBehaviour
 
         m_menuPlayers.Clear();
 
-        GameObject itemJumpToJoin = Instantiate(m_prefabPlayer.gameObject, m_playerContainer) as GameObject;
+        GameObject itemJumpToJoin = Instantiate(m_prefabPlayer.gameObject, m_playerContainer);
         m_itemJumpToJoin = itemJumpToJoin.GetComponent<MenuJoinPlayer>();
 
         m_menuPlayers.Add(m_itemJumpToJoin);
@@ -222,10 +222,8 @@ public class MenuJoin : MonoBehaviour
 
     private void AddPlayerItem(PlayerData playerData)
     {
-        int insertIndex = m_menuPlayers.Count;
-
         // insert after local players
-        insertIndex = m_menuPlayers.FindIndex(item => item.GetPlayerData() == null || !item.GetPlayerData().GetLocal());
+        int insertIndex = m_menuPlayers.FindIndex(item => item.GetPlayerData() == null || !item.GetPlayerData().GetLocal());
         if (insertIndex < 0)
         {
             insertIndex = 0;
@@ -239,7 +237,7 @@ public class MenuJoin : MonoBehaviour
 
     private MenuJoinPlayer CreatePlayerItem(int insertAt)
     {
-        GameObject itemObj = Instantiate(m_prefabPlayer.gameObject, m_playerContainer) as GameObject;
+        GameObject itemObj = Instantiate(m_prefabPlayer.gameObject, m_playerContainer);
         MenuJoinPlayer player = itemObj.GetComponent<MenuJoinPlayer>();
 
         m_menuPlayers.Insert(insertAt, player);

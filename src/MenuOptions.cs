@@ -279,9 +279,7 @@ public class MenuOptions : MonoBehaviour
 
 				if (Screen.fullScreen)
 				{
-					int width = monitor.systemWidth;
-					int height = monitor.systemHeight;
-					Screen.SetResolution(width, height, true);
+					Screen.SetResolution(monitor.systemWidth, monitor.systemHeight, true);
 				}
 				else
 				{

@@ -212,7 +212,7 @@ public class PartDistributor : MonoBehaviour
 			return;
 		}
 
-		GameObject newPart = Instantiate(toSpawn) as GameObject;
+		GameObject newPart = Instantiate(toSpawn);
 		Vector3 pos = new Vector3(offset, m_releaseHeight, newPart.transform.position.z);				
 		newPart.transform.position = pos;
 
@@ -220,7 +220,7 @@ public class PartDistributor : MonoBehaviour
 		{
 			// spawn another for player 2
 			newPart.GetComponent<Part>().ForceTeam(0);
-			newPart = Instantiate(toSpawn) as GameObject;
+			newPart = Instantiate(toSpawn);
 			pos = new Vector3(offset, m_releaseHeight, newPart.transform.position.z);				
 			newPart.transform.position = pos;			
 			newPart.GetComponent<Part>().ForceTeam(1);
