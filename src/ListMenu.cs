@@ -126,9 +126,9 @@ public class ListMenu : MonoBehaviour
         return m_selectedItem;
     }
 
-    public bool GetIsSelected<tEnum>(tEnum itemId) where tEnum : struct, IConvertible
+    public bool GetIsSelected<tEnum>(tEnum id) where tEnum : struct, IConvertible
     {
-        ListMenuItem item = GetItem(itemId);
+        ListMenuItem item = GetItem(id);
         return item != null && m_items.IsIndexValid(m_selectedItem) && item == m_items[m_selectedItem];
     }
 
@@ -205,11 +205,6 @@ public class ListMenu : MonoBehaviour
             return m_itemsAll[allItemsId].GetLastActionPlayerInput();
         }
         return null;
-    }
-
-    public void GetItemLastActionPlayerInput<tEnum>(tEnum id, bool enabled) where tEnum : struct, IConvertible
-    {
-        SetItemEnabled(GetItemId(id), enabled);
     }
 
     public void SetItemEnabled<tEnum>(tEnum id, bool enabled) where tEnum : struct, IConvertible

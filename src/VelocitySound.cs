@@ -1,6 +1,5 @@
 using InControl;
-using
- UnityEngine;
+using UnityEngine;
 
 public class VelocitySound : MonoBehaviour
 {
@@ -14,7 +13,7 @@ public class VelocitySound : MonoBehaviour
         if (m_timeSincePlayed < m_minRepeatTime)
             return;
 
-        FixedUpdate(velocityChange);
+        PlayStrongestSound(velocityChange);
     }
 
     public void IgnoreOffset(Vector2 offset)
@@ -57,15 +56,15 @@ public class VelocitySound : MonoBehaviour
         if (m_timeSincePlayed < m_minRepeatTime)
             return;
 
-        FixedUpdate(velocityChange);
+        PlayStrongestSound(velocityChange);
 
         m_collisionMask = 0;
     }
 
-    private void FixedUpdate(float velocityChange)
+    private void PlayStrongestSound(float velocityChange)
     {
         // Find the strongest
-        SoundData clip = null;
+        SoundData sound = null;
         int index = -1;
         for (int i = 0; i < m_data.Length; i++)
         {
@@ -74,31 +73,31 @@ public class VelocitySound : MonoBehaviour
                 // ensure manual or recent collision with the right layers
                 if (m_manual || (m_data[i].m_layerMask.value & m_collisionMask) != 0)
                 {
-                    if (clip == null || m_data[i].m_minVelocity > clip.m_minVelocity)
+                    if (sound == null || m_data[i].m_minVelocity > sound.m_minVelocity)
                     {
                         index = i;
-                        clip = m_data[i];
+                        sound = m_data[i];
                     }
                 }
             }
         }
 
-        if (clip != null && m_timesSincePlayed[index] > clip.m_minRepeatTime)
+        if (sound != null && m_timesSincePlayed[index] > sound.m_minRepeatTime)
         {
             if (m_debugPrintVelocity)
                 Debug.Log("Velocity Change: " + velocityChange);
 
-            float alpha = (velocityChange - clip.m_minVelocity) /
-                    (clip.m_maxVelocity - clip.m_minVelocity);
-            float volume = Mathf.Lerp(clip.m_minVolume, clip.m_maxVolume, alpha);
-            float pitch = Mathf.Lerp(clip.m_minPitch, clip.m_maxPitch, alpha);
+            float alpha = (velocityChange - sound.m_minVelocity) /
+                    (sound.m_maxVelocity - sound.m_minVelocity);
+            float volume = Mathf.Lerp(sound.m_minVolume, sound.m_maxVolume, alpha);
+            float pitch = Mathf.Lerp(sound.m_minPitch, sound.m_maxPitch, alpha);
 
-            AudioSource audio = (AudioSource)SystemAudio.PlayWithVolumePitch(
-                    clip.cue, transform, volume, pitch);
-            if (clip.m_screenShakeIntensity > 0)
+            AudioSource audio = SystemAudio.PlayWithVolumePitch(
+                    sound.cue, transform, volume, pitch);
+            if (sound.m_screenShakeIntensity > 0)
             {
                 if (audio != null)
-                    CameraGame.Interface.Shake(volume * clip.m_screenShakeIntensity, 0.1f, 0.3f);
+                    CameraGame.Interface.Shake(volume * sound.m_screenShakeIntensity, 0.1f, 0.3f);
             }
 
             m_timeSincePlayed = 0;
