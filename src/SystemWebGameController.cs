@@ -130,7 +130,7 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
             WWWForm form = new WWWForm();
             form.AddField("GameId", m_gameId.ToString(), Encoding.UTF8);
 
-            WWW destroyDl = new WWW(URL_DESTROYGAME, form);
+            new WWW(URL_DESTROYGAME, form);
             m_gameActive = false;
         }
     }
@@ -271,9 +271,9 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
             // only when neither occurs.
             try
             {
-                JSONNode m = JSON.Parse(download.text);
+                JSONNode parsed = JSON.Parse(download.text);
 
-                var error2 = m["Error"];
+                var error2 = parsed["Error"];
                 if (error2 != null)
                 {
                     error = "Error creating game: " + error2.Value;
@@ -283,7 +283,7 @@ public class SystemWebGameController : Singleton<SystemWebGameController>
                 else
                 {
                     // Success
-                    m_gameId = (uint)m["GameId"].AsInt;
+                    m_gameId = (uint)parsed["GameId"].AsInt;
                 }
             }
             catch (Exception e)

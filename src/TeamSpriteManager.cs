@@ -6,7 +6,7 @@ public class TeamSpriteManager : MonoBehaviour
 	private SpriteRenderer m_originalSprite;
 	private SpriteRenderer m_teamSprite;
 	private SpriteRenderer m_teamSpriteOther;
-	private bool m_anim = false;
+	private bool m_animated = false;
 	private int m_originalLayer;
 
 	// team actually is either 0 or 1, but TeamSpriteManager.SetTeam is getting called before it's Updated so need to use
@@ -76,7 +76,7 @@ public class TeamSpriteManager : MonoBehaviour
 				m_teamSpriteOther.gameObject.SetActive(false);
 				m_teamSpriteOther.sortingOrder = 1;
 
-				m_anim = GetComponent<PowerTools.SpriteAnim>() != null;
+				m_animated = GetComponent<PowerTools.SpriteAnim>() != null;
 			}
 		}
 
@@ -88,7 +88,7 @@ public class TeamSpriteManager : MonoBehaviour
 
 	void LateUpdate()
 	{
-		if ( m_anim )
+		if ( m_animated )
 		{
 			m_teamSprite.sprite = m_originalSprite.sprite;
 			if ( m_teamSpriteOther.gameObject.activeSelf )

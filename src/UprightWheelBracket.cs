@@ -23,7 +23,7 @@ public class UprightWheelBracket : MonoBehaviour
 	void Update ()
     {
 
-        transform.rotation = Quaternion.Euler(0.0f,0.0f,0.0f);
+        transform.rotation = Quaternion.identity;
 
         if ( m_anim.Clip != m_unattached && !m_parentPart.GetAttached() )
         {
