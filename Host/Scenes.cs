@@ -289,7 +289,7 @@ public static class Scenes
 		}
 		Go("CameraGUI", null, 0, 100).Add<Camera>();
 
-		GameObject ground = Go("Ground", null, 0, -1, 10);
+		GameObject ground = Go("Ground", null, 0, -1, (int)eLayers.Ground);
 		Img(ground, 50, 2);
 		ground.Add<BoxCollider2D>().size = new Vector2(50, 2);
 		GameObject ledge = Go("Ledge", null, -12, 2, 11);

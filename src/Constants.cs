@@ -26,8 +26,8 @@ public class Constants : Singleton<Constants> {
 		}
 	}
 
-	public static int LAYER_PLAYER_COLLIDE = 1 << 10;
-	public static int LAYER_PLAYER_LAND = 1 << 10 | 
+	public static int LAYER_PLAYER_COLLIDE = 1 << (int)eLayers.Ground;
+	public static int LAYER_PLAYER_LAND = 1 << (int)eLayers.Ground | 
 			1 << 11;
 	public static int LAYER_PART = 1 << 8 | 
 			1 << 14 |

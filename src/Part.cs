@@ -741,7 +741,7 @@ public class Part : MonoBehaviour
                                 int numTurbos = GetNumActiveTurbos();
 
                                 float newMaxTorque = m_maxForce * (1 + ((float)numTurbos * m_turboForceMult));
-                                float newMotorSpeed = m_maxSpeed / (2 * 3.1415927f * m_wheelRadius) * (1 + ((float)numTurbos * m_turboSpeedMult));
+                                float newMotorSpeed = m_maxSpeed / (2 * Mathf.PI * m_wheelRadius) * (1 + ((float)numTurbos * m_turboSpeedMult));
 
                                 motor.motorSpeed = m_motorDirection * newMotorSpeed;
                                 motor.maxMotorTorque = newMaxTorque;

@@ -637,7 +637,7 @@ public class Player : MonoBehaviour
             }
             
             // Drop through
-            if (hit.collider != null && CheckGroundTeam(hit.collider) && m_dropDownButtonPressed && hit.collider.gameObject.layer != 10)
+            if (hit.collider != null && CheckGroundTeam(hit.collider) && m_dropDownButtonPressed && hit.collider.gameObject.layer != (int)eLayers.Ground)
             {
                 m_dropThroughColliders.Add(hit.collider);
             }
