@@ -450,7 +450,7 @@ public class Game : Singleton<Game>
             if (Utils.GetTimeIncrementPassed(1.1344354f))
             {
                 // Search
-                int score = 1;
+                int mostParts = 1;
                 float rangeTotal = GetPlayerRange(teamData.m_id) + 5;
                 teamData.m_robotRoot = null;
                 foreach (var part in m_allParts)
@@ -464,14 +464,14 @@ public class Game : Singleton<Game>
                     {
                         continue;
                     }
-                    int tmp = part.GetTotalRobotParts();
-                    if (tmp > score) // Prioritises the robot with the most parts
+                    int partCount = part.GetTotalRobotParts();
+                    if (partCount > mostParts) // Prioritises the robot with the most parts
                     {
                         if (teamData.m_camera != null && Mathf.Abs(part.transform.position.x - teamData.m_camera.transform.position.x) < rangeTotal)
                         {
                             if (Mathf.Abs(part.transform.position.y - teamData.m_camera.transform.position.y) < 15)
                             {
-                                score = tmp;
+                                mostParts = partCount;
                                 teamData.m_robotRoot = part;
                             }
                         }
@@ -845,8 +845,8 @@ public class Game : Singleton<Game>
             return 0;
         }
         float start         = 25;
-        float end           = 50;
-        RaycastHit2D hit    = Physics2D.Raycast(new Vector2(bot.transform.position.x, start), Vector2.down, end, Constants.GetLayerMask(eLayers.Ground));
+        float distance      = 50;
+        RaycastHit2D hit    = Physics2D.Raycast(new Vector2(bot.transform.position.x, start), Vector2.down, distance, Constants.GetLayerMask(eLayers.Ground));
         if (hit.collider != null)
         {
             return start - hit.distance;

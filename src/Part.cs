@@ -740,8 +740,8 @@ public class Part : MonoBehaviour
                         {
                                 int numTurbos = GetNumActiveTurbos();
 
-                                float newMaxTorque = m_maxForce * (1 + ((float)numTurbos * m_turboForceMult));
-                                float newMotorSpeed = m_maxSpeed / (2 * Mathf.PI * m_wheelRadius) * (1 + ((float)numTurbos * m_turboSpeedMult));
+                                float newMaxTorque = m_maxForce * (1 + (numTurbos * m_turboForceMult));
+                                float newMotorSpeed = m_maxSpeed / (2 * Mathf.PI * m_wheelRadius) * (1 + (numTurbos * m_turboSpeedMult));
 
                                 motor.motorSpeed = m_motorDirection * newMotorSpeed;
                                 motor.maxMotorTorque = newMaxTorque;
@@ -778,8 +778,7 @@ public class Part : MonoBehaviour
                 {
                         if (GetWelded())
                         {
-                                float velocityChange = (m_rootBody.velocity - m_prevVelocity).magnitude;
-                                m_velocityChange = velocityChange;
+                                m_velocityChange = (m_rootBody.velocity - m_prevVelocity).magnitude;
                                 m_prevVelocity = m_rootBody.velocity;
                         }
                 }
@@ -940,22 +939,22 @@ public class Part : MonoBehaviour
                         }
                 }
 
-                foreach (Rigidbody2D t in m_bodies)
+                foreach (Rigidbody2D body in m_bodies)
                 {
                         if (enabled == true)
                         {
-                                t.bodyType = RigidbodyType2D.Dynamic;
-                                t.gravityScale = 1;
+                                body.bodyType = RigidbodyType2D.Dynamic;
+                                body.gravityScale = 1;
                         }
                         else
                         {
-                                t.bodyType = RigidbodyType2D.Kinematic;
-                                t.gravityScale = 0;
+                                body.bodyType = RigidbodyType2D.Kinematic;
+                                body.gravityScale = 0;
                         }
 
                         //always set new values
-                        t.velocity = velocity;
-                        t.angularVelocity = 0;    
+                        body.velocity = velocity;
+                        body.angularVelocity = 0;    
                 }
         }
         //--------------------------------------------------------

@@ -64,8 +64,8 @@ public class PartDistributor : MonoBehaviour
 		//spawn start area
 		if ( m_startAreaParts != null )
 		{
-			int players = Game.VersesMode ? 2 : 1;
-			for ( int team = 0; team < players; ++team )
+			int numTeams = Game.VersesMode ? 2 : 1;
+			for ( int team = 0; team < numTeams; ++team )
 			{
 				GameObject[] startParts = m_startAreaParts.InstantiateObjects(transform.position, Quaternion.identity);
 				foreach ( GameObject go in startParts )

@@ -339,23 +339,23 @@ public class Player : MonoBehaviour
             Vector2 pos = Vector2.up * 0.5f;
             if (m_heldPartDir != ePartDir.Down)
             {
-                pos = (Vector2)(m_nodes.GetPosition(0) - transform.position);
+                pos = m_nodes.GetPosition(0) - transform.position;
                 Vector2 dir = PART_DIRECTION[(int)m_heldPartDir];
 
                 RaycastHit2D[] raycastHits = Physics2D.LinecastAll(m_heldPart.transform.position - ((Vector3)dir) * 100, m_heldPart.transform.position, 1 << m_heldPart.gameObject.layer);
 
                 RaycastHit2D raycastHit = new RaycastHit2D();
-                float closestRayestHitDist = float.MaxValue;
+                float closestRaycastHitDist = float.MaxValue;
                 
                 Transform root = m_heldPart.transform;
                 
                 foreach (var raycastHit2D in raycastHits)
                 {
-                    if (raycastHit2D.collider == null || raycastHit2D.distance < closestRayestHitDist)
+                    if (raycastHit2D.collider == null || raycastHit2D.distance < closestRaycastHitDist)
                     {
                         if (raycastHit2D.transform == root || raycastHit2D.transform.parent == root)
                         {
-                            closestRayestHitDist = raycastHit.distance;
+                            closestRaycastHitDist = raycastHit.distance;
                             raycastHit = raycastHit2D;
                         }
                     }
@@ -828,10 +828,7 @@ public class Player : MonoBehaviour
 
         if (!m_onGround || m_controlVelocity.y > 0)
         {
-            float gravity = m_gravity;
-            float maxFallSpeed = m_maxFallSpeed;
-
-            m_controlVelocity.y = Utils.AccelerateWithDampening(m_controlVelocity.y, -maxFallSpeed, -gravity, Time.fixedDeltaTime, 1.0f);
+            m_controlVelocity.y = Utils.AccelerateWithDampening(m_controlVelocity.y, -m_maxFallSpeed, -m_gravity, Time.fixedDeltaTime, 1.0f);
         }
     }
     

@@ -55,7 +55,7 @@ public class PlayerInput : PlayerActionSet
 		PlayerInput input = null;
 		int deviceTypeInt = (int)deviceType;
 
-		if ( deviceTypeInt < 11 )
+		if ( deviceTypeInt < (int)eInputDevice.KeyboardPrimary )
 		{
 			input = PlayerInput.CreatePlayerInput(deviceTypeInt);
 		}
