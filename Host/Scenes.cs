@@ -116,7 +116,7 @@ public static class Scenes
 	private static void MakePartPrefabs(AudioCue clank)
 	{
 		Type soundType = typeof(VelocitySound).GetNestedType("SoundData", BindingFlags.NonPublic);
-		Func<string, Part.ePartType, Part.eScore, Part.eScoreHeight, float, float, GameObject> part = (name, type, score, height, w, h) =>
+		Func<string, Part.ePartType, Part.eScore, Part.eScoreHeight, float, float, GameObject> part = (name, type, score, scoreHeight, w, h) =>
 			Engine.MakePrefab(name, go =>
 			{
 				go.layer = 8;
@@ -141,7 +141,7 @@ public static class Scenes
 				sounds.SetValue(sound, 0);
 				go.Add<VelocitySound>().Set("m_data", sounds).Set("m_minRepeatTime", 0.2f);
 				bool activatable = type == Part.ePartType.PTWheel || type == Part.ePartType.PTThruster || type == Part.ePartType.PTTurbo;
-				go.Add<Part>().Set("m_partType", type).Set("m_score", score).Set("m_scoreHeightReq", height)
+				go.Add<Part>().Set("m_partType", type).Set("m_score", score).Set("m_scoreHeightReq", scoreHeight)
 					.Set("m_activeAnimation", activatable ? Clip(name + "On", 0.5f) : null).Set("m_inactiveAnimation", activatable ? Clip(name + "Off", 0.5f) : null);
 			});
 
