@@ -740,8 +740,8 @@ public class Part : MonoBehaviour
                         {
                                 int numTurbos = GetNumActiveTurbos();
 
-                                float newMaxTorque = m_maxForce * (1 + (numTurbos * m_turboForceMult));
-                                float newMotorSpeed = m_maxSpeed / (2 * Mathf.PI * m_wheelRadius) * (1 + (numTurbos * m_turboSpeedMult));
+                                float newMaxTorque = m_maxForce * (1 + numTurbos * m_turboForceMult);
+                                float newMotorSpeed = m_maxSpeed / (2 * Mathf.PI * m_wheelRadius) * (1 + numTurbos * m_turboSpeedMult);
 
                                 motor.motorSpeed = m_motorDirection * newMotorSpeed;
                                 motor.maxMotorTorque = newMaxTorque;
