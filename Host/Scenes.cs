@@ -280,9 +280,10 @@ public static class Scenes
 	private static void GameScene(bool verses)
 	{
 		SystemMainObject();
+		// The co-op view takes a player in with room to walk on, and stays over the ground (x -25 to 25).
 		CameraGame[] cameras = verses
 			? new[] { Cam<CameraGame>("CameraGameA", -12, 2).Set("m_team", 0), Cam<CameraGame>("CameraGameB", -12, 2).Set("m_team", 1) }
-			: new[] { Cam<CameraGame>("CameraGame", -12, 2) };
+			: new[] { Cam<CameraGame>("CameraGame", -12, 2).Set("m_radiusPlayer", 3).Set("m_edgeLeft", -25).Set("m_edgeRight", 25) };
 		foreach (CameraGame camera in cameras)
 		{
 			camera.Set("m_edgeBottom", -3);

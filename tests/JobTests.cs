@@ -146,6 +146,10 @@ public class JobTests
 	{
 		H.Boot("SceneGame");
 		Player player = JoinKeyboard();
+		// The game camera follows a lone player walking right.
+		Engine.SetKey(KeyCode.RightArrow, true);
+		Assert.True(H.Until(() => player.transform.position.x > 0, 6));
+		Engine.SetKey(KeyCode.RightArrow, false);
 		Part chassis = Only(Part.ePartType.PTChasis, 1)[0];
 		Part wheel = UnityEngine.Object.FindObjectsOfType<Part>().First(part => part.GetPartType() == Part.ePartType.PTWheel);
 		player.TeleportThroughPipe(new Vector2(-10, 0), Vector2.zero);
